@@ -31,6 +31,10 @@ namespace UMono
         /// </summary>
         private static Dictionary<string, int> CountMap = new Dictionary<string, int>();
 
+        // What Awake took from the maps, so OnDestroy releases only its own users.
+        private UnityEngine.RuntimeAnimatorController loadedController;
+        private Avatar loadedAvatar;
+
         // Use this for initialization
         void Awake()
         {
@@ -40,13 +44,13 @@ namespace UMono
                 {
                     var controllerPath = GetControllerPath();
                     // Each shared load adds one user, matched by one decrement in OnDestroy.
-                    animator.runtimeAnimatorController = LoadController(controllerPath, shareController);
+                    animator.runtimeAnimatorController = loadedController = LoadController(controllerPath, shareController);
                 }
 
                 if (!String.IsNullOrEmpty(avatarRes))
                 {
                     var avatarPath = GetAvatarPath();
-                    animator.avatar = LoadAvatar(avatarPath, shareAvatar);
+                    animator.avatar = loadedAvatar = LoadAvatar(avatarPath, shareAvatar);
                 }
             }
         }
@@ -69,9 +73,9 @@ namespace UMono
                 // The path is rebuilt here, so controllerRes must not change between Awake and
                 // OnDestroy or the wrong count is decremented.
                 var path = GetControllerPath();
-                // The key check skips the decrement when CleanAll has already emptied the maps, so
-                // objects outliving a clean-up do not touch missing counts.
-                if (shareController && ControllerShareMap.ContainsKey(path))
+                // The check skips the decrement when Awake loaded nothing or CleanAll has replaced or
+                // emptied the entry, so objects outliving a clean-up do not touch other counts.
+                if (shareController && ControllerShareMap.ContainsKey(path) && ControllerShareMap[path] == loadedController)
                 {
                     CountMap[path] = CountMap[path] - 1;
                     // When the last user goes away, the entry is dropped and the next load reads
@@ -87,7 +91,7 @@ namespace UMono
             if (!String.IsNullOrEmpty(avatarRes))
             {
                 var path = GetAvatarPath();
-                if (shareAvatar && AvatarShareMap.ContainsKey(path))
+                if (shareAvatar && AvatarShareMap.ContainsKey(path) && AvatarShareMap[path] == loadedAvatar)
                 {
                     CountMap[path] = CountMap[path] - 1;
                     if (CountMap[path] == 0)

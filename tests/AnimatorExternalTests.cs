@@ -51,6 +51,10 @@ public class AnimatorExternalTests : IDisposable
         var first = Awake("hero", "heroAvatar");
         var second = Awake("hero", "heroAvatar");
         first.SendMessage("OnDestroy");
+        // A component with no animator loaded nothing, so its OnDestroy must not release second's user.
+        var idle = new AnimatorExternal { controllerRes = "hero", avatarRes = "heroAvatar" };
+        idle.SendMessage("Awake");
+        idle.SendMessage("OnDestroy");
         var third = Awake("hero", "heroAvatar");
         Assert.Same(second.animator.runtimeAnimatorController, third.animator.runtimeAnimatorController);
         Assert.Same(second.animator.avatar, third.animator.avatar);
@@ -81,10 +85,14 @@ public class AnimatorExternalTests : IDisposable
     {
         var before = Awake("hero", "heroAvatar");
         AnimatorExternal.CleanAll();
-        before.SendMessage("OnDestroy");
         var after = Awake("hero", "heroAvatar");
+        before.SendMessage("OnDestroy");
         Assert.NotSame(before.animator.runtimeAnimatorController, after.animator.runtimeAnimatorController);
         Assert.NotSame(before.animator.avatar, after.animator.avatar);
+        // before's OnDestroy must not release after's user.
+        var later = Awake("hero", "heroAvatar");
+        Assert.Same(after.animator.runtimeAnimatorController, later.animator.runtimeAnimatorController);
+        Assert.Same(after.animator.avatar, later.animator.avatar);
     }
 
     [Fact]
