@@ -147,12 +147,12 @@ namespace UMono
         public static UnityEngine.RuntimeAnimatorController LoadControllerDirect(string resoucePath)
         {
 
-            UnityEngine.TextAsset a = UnityEngine.Resources.Load<UnityEngine.TextAsset>(resoucePath);
-            AssetBundle b = AssetBundle.CreateFromMemoryImmediate(a.bytes);
-            var obj = b.mainAsset as UnityEngine.RuntimeAnimatorController;
+            UnityEngine.TextAsset textAsset = UnityEngine.Resources.Load<UnityEngine.TextAsset>(resoucePath);
+            AssetBundle bundle = AssetBundle.CreateFromMemoryImmediate(textAsset.bytes);
+            var obj = bundle.mainAsset as UnityEngine.RuntimeAnimatorController;
             // Unloading with false frees the bundle's packed data but keeps the extracted
             // controller alive, so the returned object stays usable after the bundle is gone.
-            b.Unload(false);
+            bundle.Unload(false);
 
             return obj;
         }
@@ -183,11 +183,11 @@ namespace UMono
 
         public static UnityEngine.Avatar LoadAvatarDirect(string resoucePath)
         {
-            UnityEngine.TextAsset a = UnityEngine.Resources.Load<UnityEngine.TextAsset>(resoucePath);
-            AssetBundle b = AssetBundle.CreateFromMemoryImmediate(a.bytes);
+            UnityEngine.TextAsset textAsset = UnityEngine.Resources.Load<UnityEngine.TextAsset>(resoucePath);
+            AssetBundle bundle = AssetBundle.CreateFromMemoryImmediate(textAsset.bytes);
             // The cast yields null if the bundle's main asset is not an Avatar.
-            var obj = b.mainAsset as UnityEngine.Avatar;
-            b.Unload(false);
+            var obj = bundle.mainAsset as UnityEngine.Avatar;
+            bundle.Unload(false);
 
             return obj;
         }
